@@ -239,6 +239,7 @@ namespace SageInternal
 				{
 					m_oInputs.Add(port);
 					port.Parent = this;
+					return true;
 				}
 			}
 			else if (port.PortDirection == SageNodePortDirection.Output)
@@ -247,11 +248,11 @@ namespace SageInternal
 				{
 					m_oOutputs.Add(port);
 					port.Parent = this;
+					return true;
 				}
 			}
 		}
 
-		// Returns false in every case, even when a port was added.
 		return false;
 	}
 
@@ -265,6 +266,7 @@ namespace SageInternal
 				{
 					m_oInputs.Remove(port);
 					port.Parent = null;
+					return true;
 				}
 			}
 			else if (port.PortDirection == SageNodePortDirection.Output)
@@ -273,11 +275,11 @@ namespace SageInternal
 				{
 					m_oOutputs.Remove(port);
 					port.Parent = null;
+					return true;
 				}
 			}
 		}
 
-		// Returns false in every case, even when a port was removed.
 		return false;
 	}
 

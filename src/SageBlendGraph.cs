@@ -59,6 +59,32 @@ namespace SageInternal
 			}			
 		}
 		
+
+		// the longest length among the clip nodes that have a state
+		public float MaxTime
+		{
+			get { return MaxOverClipStates(slot => slot.GetMaxTime()); }
+		}
+
+		// the furthest current time among the clip nodes that have a state
+		public float CurrentTime
+		{
+			get { return MaxOverClipStates(slot => slot.GetCurrentTime()); }
+		}
+
+		private float MaxOverClipStates(System.Func<SageAnimationClipNodeSlot, float> value)
+		{
+			float max = 0f;
+			for (int i = 0; i < Nodes.Count; i++)
+			{
+				SageAnimationClipNodeSlot slot = (Nodes[i] is SageAnimationClipNode) ? Nodes[i].Slots[0] as SageAnimationClipNodeSlot : null;
+				if (slot != null && slot.AnimState != null)
+				{
+					max = Mathf.Max(max, value(slot));
+				}
+			}
+			return max;
+		}
 				
         public SageBlendGraph() : base(SageGraphType.Blend)
         {			            
@@ -83,6 +109,22 @@ namespace SageInternal
 			return base.WriteToConfig();
 		}
 
+
+		// nested graphs in a blend graph are weighted by their float input, not entered, so the
+		// state nodes start with this graph
+		public override void Start(float startTime)
+		{
+			base.Start(startTime);
+
+			for (int i = 0; i < Nodes.Count; i++)
+			{
+				SageBaseStateNode stateNode = Nodes[i] as SageBaseStateNode;
+				if (stateNode != null && stateNode.StateSlot != null && !stateNode.StateSlot.StateStarted)
+				{
+					stateNode.StateSlot.Start(startTime);
+				}
+			}
+		}
 				
 		public override void Stop(float stopTime)
 		{
