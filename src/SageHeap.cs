@@ -50,6 +50,20 @@ namespace SageInternal
             return m_oList[0];
         }
 
+        /// <summary>
+        /// Inserts before the first item that compares greater, so the list stays ordered and Pop
+        /// gives the cheapest; equal items keep the order they were pushed in.
+        /// </summary>
+        public void Push(T obj)
+        {
+			int index = 0;
+			while (index < m_oList.Count && m_oComparer.Compare(m_oList[index], obj) <= 0)
+			{
+				index++;
+			}
+			m_oList.Insert(index, obj);
+        }
+
         public T Pop()
         {
 			// Takes index 0 and shifts the remaining items down, and throws when empty.
