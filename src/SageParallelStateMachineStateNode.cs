@@ -8,14 +8,14 @@ namespace SageInternal
 	/// states of its graph, started and stopped with that graph. The node config is not used when
 	/// creating it.
 	/// </summary>
-	public class SageParallelStateMachineStateNode : SageBaseStateNode
+	public class SageParallelStateMachineStateNode : SageStateMachineStateNode
 	{
 		private static SageParallelStateMachineStateNode Create(SageNodeConfig nodeConfig)
 		{
 			return new SageParallelStateMachineStateNode();
 		}
 		
-		public static void Register()
+		public new static void Register()
 		{
 			SageFactory.RegisterNodeType(SageNodeType.ParallelStateMachineState, new SageNodeDefinition(Create));
 		}
@@ -36,8 +36,7 @@ namespace SageInternal
 
 		public override void Init()
 		{
-			base.Init();
-			// The slot is created after the base init has run.
+			// Replaces the state machine slot of the base node.
 			SageFactory.CreateNodeSlot(this, SageNodeSlotType.ParallelStateMachineState);
 		}
         

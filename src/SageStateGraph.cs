@@ -161,7 +161,7 @@ namespace SageInternal
 			ChangeState(state, transitionTime, transitionTime);
 		}
 
-		// the linked state with the lowest InCost; ties keep the first link
+		// the linked state with the lowest InCost, conditions aside; ties keep the first link
 		public static SageBaseStateNode FindCheapestLinkedState(ISageNodePort output)
 		{
 			SageBaseStateNode bestState = null;
@@ -169,7 +169,7 @@ namespace SageInternal
 			for (int i = 0; i < output.Links.Count; i++)
 			{
 				SageBaseStateNode state = output.Links[i].Target.Parent.Parent as SageBaseStateNode;
-				if (state != null && state.StateSlot.InCost < bestCost)
+				if (state != null && !(state is SageConditionStateNode) && state.StateSlot.InCost < bestCost)
 				{
 					bestState = state;
 					bestCost = state.StateSlot.InCost;
@@ -201,7 +201,7 @@ namespace SageInternal
 					for (int i = 0; i < links.Count; i++)
 					{
 						SageBaseStateNode next = links[i].Target.Parent.Parent as SageBaseStateNode;
-						if (next != null && (!costs.ContainsKey(next) || costs[state] + next.StateSlot.InCost < costs[next]))
+						if (next != null && !(next is SageConditionStateNode) && (!costs.ContainsKey(next) || costs[state] + next.StateSlot.InCost < costs[next]))
 						{
 							open.Remove(next);
 							costs[next] = costs[state] + next.StateSlot.InCost;

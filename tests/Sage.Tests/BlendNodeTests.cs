@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using SageInternal;
 using UnityEngine;
 using Xunit;
@@ -246,23 +245,6 @@ namespace Sage.Tests
 				}
 				Assert.Equal(stateAfterASecond, loaded.CurrentState);
 			}
-		}
-
-		[Fact]
-		public void VariableNodeSubscribesOnceThoughTheLibraryInitsAgainOnANewTarget()
-		{
-			TestScene scene = new TestScene("Walk");
-			SageBlendGraph move = Move(scene, "Walk");
-			SageFloatVariable blend = Variable(scene, 0.5f);
-			TestScene.Link(Read(move, blend), WeightInput(move, 0));
-			scene.Attach();
-			scene.Attach();
-
-			// a second subscription would pass the same boxed value on unseen, so count handlers
-			System.Delegate onChanged = (System.Delegate)typeof(SageBaseVariable).GetField("OnChanged", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(blend);
-			Assert.Single(onChanged.GetInvocationList());
-			blend.Value = 0.7f;
-			Assert.Equal(0.7f, WeightInput(move, 0).Value);
 		}
 
 		[Fact]

@@ -41,7 +41,7 @@ namespace Sage.Tests
 			return graph;
 		}
 
-		// Idle -> condition on the variable "Speed" -> Run; Jump stands apart
+		// Idle -> condition on the variable "Speed" -> Run, or Jump at a higher cost
 		private static SageStateGraph Conditions(TestScene scene, bool greater, out SageFloatVariable speed)
 		{
 			speed = (SageFloatVariable)SageFactory.CreateVariable(scene.Library, SageVariableType.Float);
@@ -58,7 +58,9 @@ namespace Sage.Tests
 			{
 				scene.BlendState(graph, name, name);
 			}
+			Node(graph, "Jump").StateSlot.InCost = 2f;
 			TestScene.Link(Node(graph, "Idle"), condition);
+			TestScene.Link(condition, Node(graph, "Jump"));
 			TestScene.Link(condition, Node(graph, "Run"));
 			return graph;
 		}
@@ -119,13 +121,14 @@ namespace Sage.Tests
 			Assert.False(graph.TransitionToState(Node(graph, "A"), false));
 			Assert.True(graph.TransitionToState(Node(graph, "D"), true));
 			Assert.Equal("D", graph.CurrentState);
-			scene.Step(3);
+			scene.Step(1);
 			Assert.False(scene.Animation["B"].enabled);
-			Assert.False(scene.Animation["A"].enabled);
 
-			// nothing links out of D: no path, so straight back
+			// nothing links out of D: no path, so straight back to A, still fading out
 			Assert.True(graph.TransitionToState(Node(graph, "A"), false));
 			Assert.Equal("A", graph.CurrentState);
+			scene.Step(5);
+			Assert.Equal((true, 1f, false), (scene.Animation["A"].enabled, scene.Animation["A"].weight, scene.Animation["D"].enabled));
 		}
 
 		[Fact]
