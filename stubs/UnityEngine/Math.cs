@@ -56,21 +56,9 @@ namespace UnityEngine
 		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
 	}
 
-	/// <summary>A 4D vector.</summary>
+	/// <summary>A 4D vector; the project only stores it.</summary>
 	public struct Vector4
 	{
-		public float x;
-		public float y;
-		public float z;
-		public float w;
-
-		public Vector4(float x, float y, float z, float w)
-		{
-			this.x = x;
-			this.y = y;
-			this.z = z;
-			this.w = w;
-		}
 	}
 
 	/// <summary>A rotation as a unit quaternion.</summary>
