@@ -261,6 +261,11 @@ namespace SageInternal
 					SetAnimTime( 1.0f );
 				else
 					SetAnimTime( 0.0f );
+
+				// A clip loaded from a config got its name before its graph had a parent state
+				// graph, so it takes the state graph's mixing transforms here.
+				if (BlendGraph.ParentStateGraph != null)
+					BlendGraph.ParentStateGraph.AddMixingTransforms( m_oAnimState );
 			}
 			else if (newStatus == SageStatus.Stopped)
 			{

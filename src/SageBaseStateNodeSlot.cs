@@ -88,12 +88,13 @@ namespace SageInternal
 		{
 			m_bStateStarted = false;
 
-			// any connections to conditions connected to our outputs should be set to inactive
+			// any connections to conditions connected to our outputs should be set to inactive,
+			// except conditions that another started state also feeds
 			for(int i=0; i<Outputs.Count; i++)
 			{
 				for(int j=0; j<Outputs[i].Links.Count; j++)
 				{
-					if (Outputs[i].Links[j].Target.Parent is SageConditionStateNodeSlot)
+					if (Outputs[i].Links[j].Target.Parent is SageConditionStateNodeSlot && !Outputs[i].Links[j].Target.Links.Exists(link => link.Source.Parent is SageBaseStateNodeSlot && (link.Source.Parent as SageBaseStateNodeSlot).StateStarted))
 					{
 						SageConditionStateNodeSlot condition = (Outputs[i].Links[j].Target.Parent as SageConditionStateNodeSlot);
 						condition.ReactionActive = false;

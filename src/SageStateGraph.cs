@@ -279,11 +279,11 @@ namespace SageInternal
 		}
 
 		// stops the states whose fade-out has passed, then moves on from a finished current state:
-		// to the next state of the path, else to the cheapest state it links to
+		// to the next state of the path, else to the cheapest state it links to. The fades are
+		// counted before base.Update, where conditions change state, so a state left there
+		// fades from the next frame on.
 		public override void Update(float deltaTime)
 		{
-			base.Update(deltaTime);
-
 			for (int i = m_oLeavingStates.Count - 1; i >= 0; i--)
 			{
 				m_oLeavingTimes[i] -= deltaTime;
@@ -295,6 +295,8 @@ namespace SageInternal
 					state.StateSlot.Stop(0.0f);
 				}
 			}
+
+			base.Update(deltaTime);
 
 			if (m_oCurrentState != null && m_oCurrentState.StateSlot.IsFinished)
 			{

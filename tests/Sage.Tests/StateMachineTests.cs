@@ -169,6 +169,30 @@ namespace Sage.Tests
 		}
 
 		[Fact]
+		public void ConditionFedByTwoStatesReactsAfterTheFirstIsStoppedAndTheStateItLeavesFadesOutFully()
+		{
+			TestScene scene = new TestScene("Idle", "Run", "Jump");
+			SageStateGraph graph = Conditions(scene, true, out SageFloatVariable speed);
+			TestScene.Link(Node(graph, "Jump"), Node(graph, "Fast"));
+			scene.Attach();
+			graph.Start(0f);
+			graph.TransitionToState(Node(graph, "Jump"), true);
+			scene.Step(5, 0.0625f);
+			Assert.False(scene.Animation["Idle"].enabled);
+
+			speed.Value = 1f;
+			scene.Step(1, 0.0625f);
+			Assert.Equal("Run", graph.CurrentState);
+			List<float> weights = new List<float>();
+			for (int i = 0; i < 4; i++)
+			{
+				scene.Step(1, 0.0625f);
+				weights.Add(scene.Animation["Jump"].enabled ? scene.Animation["Jump"].weight : -1f);
+			}
+			Assert.Equal(new[] { 0.75f, 0.5f, 0.25f, -1f }, weights);
+		}
+
+		[Fact]
 		public void TriggerPicksTheCheapestLinkedStateAndForcesARestartWhenSet()
 		{
 			TestScene scene = new TestScene("Idle", "Far", "Near");
@@ -230,7 +254,7 @@ namespace Sage.Tests
 		[Fact]
 		public void LayerBlendModeAndMixingTransformsReachTheClipStates()
 		{
-			TestScene scene = new TestScene("Wave");
+			TestScene scene = new TestScene("Wave", "Point");
 			Transform spine = new GameObject("Spine").transform;
 			spine.parent = scene.Character.transform;
 			SageStateGraph graph = scene.StateGraph("Upper");
@@ -238,11 +262,13 @@ namespace Sage.Tests
 			graph.BlendMode = AnimationBlendMode.Additive;
 			ISageNode list = SageFactory.CreateNode(graph, SageNodeType.AnimListState);
 			((SageAnimListStateCollectionNodeSlot)list.Slots[1]).Anims.Add("Wave");
+			scene.BlendState(graph, "Aim", "Point");
 			SageLibraryConfig config = scene.Library.WriteToConfig();
 			SageConfigDictionary graphConfig = config.StateGraphConfigs[0].GraphConfig;
-			graphConfig.Ints.Set("MixingTransformCount", 1);
+			graphConfig.Ints.Set("MixingTransformCount", 2);
 			graphConfig.Strings.Set("MixingTransform0", "Spine");
 			graphConfig.Bools.Set("MixingTransformRecursive0", false);
+			graphConfig.Strings.Set("MixingTransform1", "Tail");
 
 			SageBaseController controller = Run(scene, config);
 			controller.StartStateMachine("Upper", 0f);
@@ -251,6 +277,11 @@ namespace Sage.Tests
 			AnimationState wave = scene.Animation["Wave"];
 			Assert.Equal((true, 2, AnimationBlendMode.Additive), (wave.enabled, wave.layer, wave.blendMode));
 			Assert.Same(spine, Assert.Single(wave.MixingTransforms));
+
+			// a plain blend-graph state's clip, named before its graph had a parent state graph
+			controller.TransistionToState("Upper", "Aim");
+			scene.Step(1);
+			Assert.Same(spine, Assert.Single(scene.Animation["Point"].MixingTransforms));
 		}
 	}
 }
