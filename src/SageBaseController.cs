@@ -73,11 +73,12 @@ public class SageBaseController : MonoBehaviour
 		m_oLibraryRuntime.RotationAccumulator = Vector3.zero;
 
 		// The clip played by SuspendAndPlayAnimation is blended out once it is within its fade out
-		// time of its end, and the library fades back in over the same time.
+		// time of its end, or once its state is off (the library turns off a clip it uses when its
+		// weight reaches 0), and the library fades back in over the same time.
 		if (m_szSuspendAnimation != null)
 		{
 			AnimationState aState = animation[m_szSuspendAnimation];
-			if (aState.time >= aState.length - m_fSuspendFadeOutTime)
+			if (!aState.enabled || aState.time >= aState.length - m_fSuspendFadeOutTime)
 			{
 				animation.Blend(m_szSuspendAnimation, 0.0f, m_fSuspendFadeOutTime);
 				m_oLibraryRuntime.Resume(m_fSuspendFadeOutTime);

@@ -96,7 +96,7 @@ namespace SageInternal
 			Config.Floats.Set("Min", m_fMin);
 			Config.Floats.Set("Max", m_fMax);
 			Config.Floats.Set("Rate", m_fRate);
-			Config.Floats.Set("Value", m_fValue);
+			Config.Floats.Set("Value", m_fTargetValue);
 
 			return base.WriteToConfig();
 		}

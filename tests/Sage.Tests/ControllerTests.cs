@@ -132,6 +132,12 @@ namespace Sage.Tests
 			Frames(scene, 3);
 			Assert.False(scene.Animation["Wave"].enabled);
 			Assert.Equal(1f, scene.Animation["Idle"].weight);
+
+			// a clip the library plays: its state is turned off when the library's weight reaches 0
+			controller.SuspendAndPlayAnimation("Idle", 1f, 0.2f, 0.2f);
+			Frames(scene, 4);
+			Assert.False(controller.IsSuspended());
+			Assert.Equal(1f, scene.Animation["Idle"].weight);
 		}
 
 		[Fact]

@@ -14,6 +14,7 @@ namespace Sage.Tests
 			SageFloatVariable speed = (SageFloatVariable)SageFactory.CreateVariable(library, SageVariableType.Float);
 			speed.Name = "Speed";
 			speed.Max = 4f;
+			speed.Rate = 2f;
 			speed.Value = 3f;
 			ISageGraph stateGraph = SageFactory.CreateGraph(library, SageGraphType.State);
 			stateGraph.Name = "Locomotion";
