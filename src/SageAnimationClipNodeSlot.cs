@@ -154,7 +154,7 @@ namespace SageInternal
 					InitCache();
 
 					EnableAnimState();
-					SetAnimState( 0.0f, FinalSpeed, (BlendGraph.TopParentStateGraph != null) ? BlendGraph.TopParentStateGraph.Layer : 0, (BlendGraph.TopParentStateGraph != null) ? BlendGraph.TopParentStateGraph.BlendMode : AnimationBlendMode.Blend, WrapMode, false );
+					SetAnimState( 0.0f, FinalSpeed, (BlendGraph != null && BlendGraph.TopParentStateGraph != null) ? BlendGraph.TopParentStateGraph.Layer : 0, (BlendGraph != null && BlendGraph.TopParentStateGraph != null) ? BlendGraph.TopParentStateGraph.BlendMode : AnimationBlendMode.Blend, WrapMode, false );
 
 					// Negative speed starts at the end so the clip plays backwards from its last
 					// frame.

@@ -187,6 +187,8 @@ namespace SageInternal
 			ref int totalAnimCount)
 		{
 			
+			// a nested state whose graph is not set yet adds nothing
+			if (graph != null)
 			for (int i = 0; i < graph.Nodes.Count; i++)
 			{
 				if (graph.Nodes[i] is SageAnimationClipNode)

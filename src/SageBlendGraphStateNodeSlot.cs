@@ -224,7 +224,7 @@ namespace SageInternal
 			}
 
 			// if our blend graph node slot Input Node Port is a float - then we use this for input
-			if ((Inputs.Count > 0) && (Inputs[0].VariableType == SageVariableType.Float))
+			if ((BlendGraph != null) && (Inputs.Count > 0) && (Inputs[0].VariableType == SageVariableType.Float))
 			{
 				// A null port value gives full weight 1.0.
 				BlendGraph.InputWeight = (Inputs[0].Value != null) ? (float)Inputs[0].Value : 1.0f;
@@ -271,7 +271,7 @@ namespace SageInternal
 			base.OnInputValueChanged(source, portIndex, value);
 			
 			// if our blend graph node slot Input Node Port is a float - then we use this for input
-			if ((portIndex == 0) && (Inputs.Count > 0) && (Inputs[0].VariableType == SageVariableType.Float))
+			if ((BlendGraph != null) && (portIndex == 0) && (Inputs.Count > 0) && (Inputs[0].VariableType == SageVariableType.Float))
 			{
 				// value is unboxed straight to float, so it must be a boxed float.
 				BlendGraph.InputWeight = (float)value;

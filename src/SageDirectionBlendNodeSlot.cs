@@ -272,7 +272,9 @@ namespace SageInternal
 					{
 						m_fOutputMultiplier = newValue;
 
-						UpdateBlendOutputs();
+						// No direction has arrived yet while the value is still negative infinity.
+						if (m_fValue != Single.NegativeInfinity)
+							UpdateBlendOutputs();
 					}
 				}
 			}

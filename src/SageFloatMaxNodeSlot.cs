@@ -34,9 +34,9 @@ namespace SageInternal
 		{
 			if ( source.VariableType == SageVariableType.Float )
 			{
-				// Starting at 0 keeps the output at or above 0. Example: inputs -2 and 0.4 give
-				// 0.4, and inputs -2 and -1 give 0.
-				float max = 0f;
+				// Starting at negative infinity lets any input be the largest. Example: inputs -2
+				// and -1 give -1.
+				float max = float.NegativeInfinity;
 				int count = 0;
 
 				// Collect values.

@@ -34,9 +34,9 @@ namespace SageInternal
 		{
 			if ( source.VariableType == SageVariableType.Float )
 			{
-				// Starting at 1 caps the output at 1. Example: inputs 0.3 and 2.5 give 0.3, and
-				// inputs 2 and 3 give 1.
-				float min = 1f;
+				// Starting at positive infinity lets any input be the smallest. Example: inputs 2
+				// and 3 give 2.
+				float min = float.PositiveInfinity;
 				int count = 0;
 
 				// Collect values.

@@ -227,7 +227,7 @@ namespace SageInternal
 			base.OnInputValueChanged(source, portIndex, value);
 			
 			// Only port 0, when it is a float, feeds the nested graph's weight.
-			if(portIndex == 0 && Inputs.Count > 0 && Inputs[0].VariableType == SageVariableType.Float)
+			if(StateGraph != null && portIndex == 0 && Inputs.Count > 0 && Inputs[0].VariableType == SageVariableType.Float)
 				StateGraph.InputWeight = (float)value;
 		}
 		

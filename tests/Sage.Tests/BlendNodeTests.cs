@@ -139,15 +139,22 @@ namespace Sage.Tests
 			ISageNodeSlot direction = SageFactory.CreateNode(move, SageNodeType.DirectionBlend).Slots[0];
 			TestScene.Link(direction.Outputs[0], WeightInput(move, 0));
 			TestScene.Link(direction.Outputs[2], WeightInput(move, 1));
-			SageFloatVariable heading = Variable(scene, 0.125f);
-			TestScene.Link(Read(move, heading), direction.Inputs[0]);
+			SageFloatVariable heading = Variable(scene, 0f);
+			ISageNodePort readHeading = Read(move, heading);
+			TestScene.Link(Read(move, Variable(scene, 2f, 0f, 2f)), direction.Inputs[1]);
 			Play(scene);
-			Assert.Equal((0.5f, 0.5f), Weights(scene, "Walk", "Strafe"));
+			// a multiplier that comes before any direction weights nothing
+			Assert.Equal((0f, 0f), Weights(scene, "Walk", "Strafe"));
+
+			TestScene.Link(readHeading, direction.Inputs[0]);
+			heading.Value = 0.125f;
+			scene.Step(1);
+			Assert.Equal((1f, 1f), Weights(scene, "Walk", "Strafe"));
 
 			// past the highest linked direction (2/8) it blends on toward direction 0 at a full turn
 			heading.Value = 0.8125f;
 			scene.Step(1);
-			Assert.Equal((0.75f, 0.25f), Weights(scene, "Walk", "Strafe"));
+			Assert.Equal((1.5f, 0.5f), Weights(scene, "Walk", "Strafe"));
 		}
 
 		[Fact]
@@ -157,9 +164,10 @@ namespace Sage.Tests
 			SageBlendGraph move = Move(scene, "Walk", "Run");
 			ISageNodeSlot min = SageFactory.CreateNode(move, SageNodeType.FloatMin).Slots[0];
 			ISageNodeSlot max = SageFactory.CreateNode(move, SageNodeType.FloatMax).Slots[0];
-			SageFloatVariable a = Variable(scene, 0.3f);
+			SageFloatVariable a = Variable(scene, 0.3f, -3f, 3f);
+			SageFloatVariable b = Variable(scene, 0.8f, -3f, 3f);
 			ISageNodePort readA = Read(move, a);
-			ISageNodePort readB = Read(move, Variable(scene, 0.8f));
+			ISageNodePort readB = Read(move, b);
 			for (int i = 0; i < 2; i++)
 			{
 				TestScene.Link(i == 0 ? readA : readB, min.Inputs[i]);
@@ -173,6 +181,31 @@ namespace Sage.Tests
 			a.Value = 0.9f;
 			scene.Step(1);
 			Assert.Equal((0.8f, 0.9f), Weights(scene, "Walk", "Run"));
+
+			// neither is bounded by 0 or 1
+			(a.Value, b.Value) = (-2f, -1f);
+			Assert.Equal((-2f, -1f), ((float)min.Outputs[0].Value, (float)max.Outputs[0].Value));
+			(a.Value, b.Value) = (2f, 3f);
+			Assert.Equal((2f, 3f), ((float)min.Outputs[0].Value, (float)max.Outputs[0].Value));
+		}
+
+		[Fact]
+		public void NestedStatesWithNoGraphYetInABlendGraphAndAClipNamedOutsideOneThrowNothing()
+		{
+			Assert.Equal("Walk", new SageAnimationClipNodeSlot { Name = "Walk" }.Name);
+
+			TestScene scene = new TestScene("Walk");
+			SageBlendGraph move = Move(scene, "Walk");
+			SageFloatVariable weight = Variable(scene, 0.5f);
+			ISageNodePort read = Read(move, weight);
+			foreach (SageNodeType nodeType in new[] { SageNodeType.BlendGraphState, SageNodeType.StateMachineState })
+			{
+				TestScene.Link(read, SageFactory.CreateNode(move, nodeType).Slots[0].Inputs[0]);
+			}
+			Play(scene);
+			weight.Value = 1f;
+			scene.Step(1);
+			Assert.Equal(1f, scene.Animation["Walk"].weight);
 		}
 
 		[Fact]
