@@ -90,7 +90,7 @@ namespace SageInternal
 			get
 			{
 				// With no link on the weight port, full weight is used.
-				if (Inputs.Count > 0 && Inputs[ 0 ].Links.Count > 0)
+				if (Inputs.Count > 0 && Inputs[ mc_nWeightInputPortIndex ].Links.Count > 0)
 					return m_fInputWeight;
 				else
 					return 1.0f;
@@ -103,7 +103,7 @@ namespace SageInternal
 			{
 				// Mathf.Lerp clamps the input to 0..1. For example, base 1, max 2 and input 0.5
 				// give 1.5. With no link, BaseSpeed is used.
-				if (Inputs.Count > 1 && Inputs[ 1 ].Links.Count > 0)
+				if (Inputs.Count > 1 && Inputs[ mc_nSpeedInputPortIndex ].Links.Count > 0)
 					return Mathf.Lerp( BaseSpeed, MaxSpeed, m_fInputSpeed );
 				else
 					return BaseSpeed;
@@ -303,7 +303,7 @@ namespace SageInternal
 				{
 					// The synced speed replaces the magnitude, so the direction has to be saved
 					// first and put back.
-					bool b = (fFinalSpeed < 0.0f);
+					bool bReversed = (fFinalSpeed < 0.0f);
 
 					// Under sync every clip gets speed = length × SyncNormalizedSpeed, so all
 					// finish a cycle together. For example, with SyncNormalizedSpeed 0.5, a 2 s
@@ -311,7 +311,7 @@ namespace SageInternal
 					// cycle.
 					fFinalSpeed = GetMaxTime() * oBlendToSyncGraph.SyncNormalizedSpeed;
 
-					if (b)
+					if (bReversed)
 					{
 						fFinalSpeed *= -1.0f;
 

@@ -47,7 +47,7 @@ namespace SageInternal
 		{
 			get
 			{
-				return m_fSysncNormalizedSpeed;
+				return m_fSyncNormalizedSpeed;
 			}			
 		}
 
@@ -55,7 +55,7 @@ namespace SageInternal
 		{
 			get
 			{
-				return m_fSysncNormalizedTime;
+				return m_fSyncNormalizedTime;
 			}			
 		}
 		
@@ -197,12 +197,12 @@ namespace SageInternal
 					if ( slot.InputWeight > 0f )
 					{					
 						float animWeight = slot.InputWeight * graph.FinalWeight;
-						float extraSpeed = Mathf.Abs(slot.FinalSpeed);
+						float absoluteSpeed = Mathf.Abs(slot.FinalSpeed);
 						float maxTime = slot.GetMaxTime();
 						
 						// Example: a 2 s clip at speed 1 gives 0.5 per second. A current time of
 						// 3.2 s gives 1.6, which the loop below wraps to 0.6.
-						float normalizedSpeed = extraSpeed / maxTime;
+						float normalizedSpeed = absoluteSpeed / maxTime;
 						float normalizedTime = slot.GetCurrentTime() / maxTime ;
 						// Playing backwards, the phase counts from the clip's end.
 						if (slot.FinalSpeed < 0f)
@@ -230,10 +230,10 @@ namespace SageInternal
 						if ( clipNodeSlot.InputWeight > 0f )
 						{
 							float animWeight = clipNodeSlot.InputWeight * graph.FinalWeight;
-							float extraSpeed = Mathf.Abs(clipNodeSlot.FinalSpeed);
+							float absoluteSpeed = Mathf.Abs(clipNodeSlot.FinalSpeed);
 							float maxTime = clipNodeSlot.GetMaxTime();
 
-							float normalizedSpeed = extraSpeed / maxTime;
+							float normalizedSpeed = absoluteSpeed / maxTime;
 							float normalizedTime = clipNodeSlot.GetCurrentTime() / maxTime;
 							if (clipNodeSlot.FinalSpeed < 0f)
 							{
@@ -265,7 +265,7 @@ namespace SageInternal
 			}			
 		}
 		
-		private float m_fSysncNormalizedTime;
+		private float m_fSyncNormalizedTime;
 		
 		public override void Update(float deltaTime)
 		{
@@ -275,8 +275,8 @@ namespace SageInternal
 			{
 				if (Status == SageStatus.Stopped)
 				{
-					m_fSysncNormalizedSpeed = 0f;
-					m_fSysncNormalizedTime = -1f;
+					m_fSyncNormalizedSpeed = 0f;
+					m_fSyncNormalizedTime = -1f;
 				}
 				else
 				{
@@ -293,22 +293,22 @@ namespace SageInternal
 						// result. Example: one clip at weight 0.5 with speed 0.5 gives 0.25, not
 						// 0.5.
 						if (totalWeight < 1f) totalWeight = 1f;
-						m_fSysncNormalizedSpeed = totalNormalizedSpeed / totalWeight;
+						m_fSyncNormalizedSpeed = totalNormalizedSpeed / totalWeight;
 						// Time is a plain average over contributing clips, not weighted.
-						m_fSysncNormalizedTime = totalNormalizedTime / totalAnimCount;
+						m_fSyncNormalizedTime = totalNormalizedTime / totalAnimCount;
 					}
 					else
 					{
 						// No clip contributes, so speed is 0 and time is -1.
-						m_fSysncNormalizedSpeed = 0f;	
-						m_fSysncNormalizedTime = -1f;
+						m_fSyncNormalizedSpeed = 0f;	
+						m_fSyncNormalizedTime = -1f;
 					}
 				}
 			}
 			else
 			{
-				m_fSysncNormalizedSpeed = 1f;
-				m_fSysncNormalizedTime = -1f;
+				m_fSyncNormalizedSpeed = 1f;
+				m_fSyncNormalizedTime = -1f;
 			}
 
 			base.Update(deltaTime);
@@ -318,7 +318,7 @@ namespace SageInternal
 		private WrapMode m_oWrapMode = WrapMode.Loop;
 		private bool m_bSyncAnims = true;
 		
-		private float m_fSysncNormalizedSpeed = 1f;
+		private float m_fSyncNormalizedSpeed = 1f;
         
 	}
 }
