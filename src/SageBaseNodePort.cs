@@ -26,10 +26,10 @@ namespace SageInternal
 					{
 						string guid = portConfig.NodePortLinkGuids[p];
 
-						ISageNodePort outputPort = FindPort(graph, guid);
-						if ( outputPort != null )
+						ISageNodePort targetPort = FindPort(graph, guid);
+						if ( targetPort != null )
 						{
-							SageFactory.CreateNodeLink(SageNodeLinkType.Base, port, outputPort);							
+							SageFactory.CreateNodeLink(SageNodeLinkType.Base, port, targetPort);							
 						}
 					}
 				}
@@ -212,11 +212,11 @@ namespace SageInternal
 
 	    public SageBaseNodePort(
 			SageNodePortDirection portDirection,
-			SageVariableType VariableType,
+			SageVariableType variableType,
 			bool singleLink)
 		{
 			m_ePortDirection = portDirection;
-			m_eVariableType = VariableType;
+			m_eVariableType = variableType;
 			m_bSingleLink = singleLink;
 		}
         

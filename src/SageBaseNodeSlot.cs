@@ -156,19 +156,19 @@ namespace SageInternal
 			// Each port picks its own type and direction from its config, so a port stored in the
 			// input list can still come back as an output.
 			SageNodePortType nodePortType = (SageNodePortType)config.NodePortInputs[i].NodePortConfig.Ints.Get("PortType", (int)SageNodePortType.Base);
-			SageVariableType portType = (SageVariableType)config.NodePortInputs[i].NodePortConfig.Ints.Get("VariableType", (int)SageVariableType.None);
+			SageVariableType variableType = (SageVariableType)config.NodePortInputs[i].NodePortConfig.Ints.Get("VariableType", (int)SageVariableType.None);
 			SageNodePortDirection dir = (SageNodePortDirection)config.NodePortInputs[i].NodePortConfig.Ints.Get("PortDirection", (int)SageNodePortDirection.Input);
 
-			SageFactory.CreateNodePort(this, nodePortType, portType, dir, config.NodePortInputs[i]);
+			SageFactory.CreateNodePort(this, nodePortType, variableType, dir, config.NodePortInputs[i]);
 		}
 
 		for (int i=0; i<config.NodePortOutputs.Count; i++)
 		{
 			SageNodePortType nodePortType = (SageNodePortType)config.NodePortOutputs[i].NodePortConfig.Ints.Get("PortType", (int)SageNodePortType.Base);
-			SageVariableType portType = (SageVariableType)config.NodePortOutputs[i].NodePortConfig.Ints.Get("VariableType", (int)SageVariableType.None);
+			SageVariableType variableType = (SageVariableType)config.NodePortOutputs[i].NodePortConfig.Ints.Get("VariableType", (int)SageVariableType.None);
 			SageNodePortDirection dir = (SageNodePortDirection)config.NodePortOutputs[i].NodePortConfig.Ints.Get("PortDirection", (int)SageNodePortDirection.Input);
 
-			SageFactory.CreateNodePort(this, nodePortType, portType, dir, config.NodePortOutputs[i]);
+			SageFactory.CreateNodePort(this, nodePortType, variableType, dir, config.NodePortOutputs[i]);
 		}
 	}
 
